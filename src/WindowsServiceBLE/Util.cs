@@ -1,0 +1,22 @@
+using Newtonsoft.Json;
+using SuperSocket.WebSocket;
+using System.ServiceProcess;
+using ElsaNor;
+using ElsaNor.Classes.Bluetooth.AdvertisementData;
+using ElsaNor.Classes.Bluetooth;
+using Windows.Foundation.Metadata;
+using System.Management;
+using static ElsaNor.Scanner;
+
+namespace WindowsServiceBLE
+{
+    class Util
+    {
+        /// <summary>
+        /// The body is empty, so every call discards msg and produces no output or side effect.
+        /// </summary>
+        public static void WriteToFile(string msg)
+        {
+        }
+    }
+}
