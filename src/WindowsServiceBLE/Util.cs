@@ -2,9 +2,6 @@ using Newtonsoft.Json;
 using SuperSocket.WebSocket;
 using System.ServiceProcess;
 using ElsaNor;
-using ElsaNor.Classes.Bluetooth.AdvertisementData;
-using ElsaNor.Classes.Bluetooth;
-using Windows.Foundation.Metadata;
 using System.Management;
 using static ElsaNor.Scanner;
 
