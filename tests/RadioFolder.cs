@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Dratatra.websock;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -14,7 +15,7 @@ namespace WindowsServiceBLE.Tests
     /// </summary>
     class RadioFolder : IDisposable
     {
-        public static readonly Guid[] Characteristics = Enumerable.Range(1, 5).Select(i => new Guid("5e7a000" + i + "-3c1d-4f6b-9e2a-8d4c7b1f0a63")).ToArray();
+        public static readonly Guid[] Characteristics = { RoProfile.CharacteristicCmdReqGuid, RoProfile.CharacteristicCmdRespGuid, RoProfile.CharacteristicNotifyGuid, RoProfile.CharacteristicWritingRealtimeGuid, RoProfile.CharacteristicWritingOfflineGuid };
         public readonly string Root = Path.Combine(Path.GetTempPath(), "ble-" + Guid.NewGuid().ToString("N"));
 
         public RadioFolder()

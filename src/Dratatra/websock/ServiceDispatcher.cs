@@ -194,8 +194,9 @@ namespace Dratatra.websock
         public override void OnClose(CloseReason reason)
         {
             destoryTransportsHandler();
-            // StatusChanged is never unsubscribed here, so this closed dispatcher still receives
-            // later device status events.
+            // StatusChanged is unsubscribed first, so this closed dispatcher receives no later
+            // device status events.
+            clearDeviceStatusEvents();
             deviceManager.Disconnect();
             logger.DebugFormat("Connection on close,reason:{0}", reason);
         }
