@@ -26,6 +26,15 @@ namespace WindowsServiceBLE.Tests
             return "{\"ServiceType\":\"conn\",\"Action\":\"connect\",\"Device\":{\"Address\":" + address + "}}";
         }
 
+        static Page Open(string path)
+        {
+            if (!RoServer.Server().IsRunning())
+            {
+                RoServer.Server().StartServer();
+            }
+            return new Page(path);
+        }
+
         static RadioFolder TwoPens()
         {
             var radio = new RadioFolder();
@@ -36,7 +45,7 @@ namespace WindowsServiceBLE.Tests
 
         static Page ConnectedPage()
         {
-            var page = new Page(RoUri.UriBle);
+            var page = Open(RoUri.UriBle);
             page.Send(Connect(PenA));
             AssertAnswered(page.Take(2), "connect", "connected");
             return page;
@@ -67,7 +76,7 @@ namespace WindowsServiceBLE.Tests
             {
                 using (var radio = TwoPens())
                 {
-                    using (var page = new Page(RoUri.UriScan))
+                    using (var page = Open(RoUri.UriScan))
                     {
                         page.Send(Start);
                         var messages = page.Take(3);
@@ -109,7 +118,7 @@ namespace WindowsServiceBLE.Tests
         public void ConnectionRefusesMissingAddressesAndReportsAbsentPens()
         {
             using (var radio = TwoPens())
-            using (var page = new Page(RoUri.UriBle))
+            using (var page = Open(RoUri.UriBle))
             {
                 foreach (var request in new[] { Connect(0), "{\"ServiceType\":\"conn\",\"Action\":\"connect\"}" })
                 {
@@ -187,7 +196,7 @@ namespace WindowsServiceBLE.Tests
         {
             using (var radio = TwoPens())
             {
-                using (var page = new Page(RoUri.UriScan))
+                using (var page = Open(RoUri.UriScan))
                 {
                     page.Send(Malformed);
                     page.Send(Stop);

@@ -3,14 +3,13 @@ using System.Collections.Generic;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
-using Dratatra.websock;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace WindowsServiceBLE.Tests
 {
     /// <summary>
-    /// A page's WebSocket connection to RoServer, which it starts when it is not running.
+    /// A page's WebSocket connection to the bridge on port 10086.
     /// </summary>
     class Page : IDisposable
     {
@@ -18,10 +17,6 @@ namespace WindowsServiceBLE.Tests
 
         public Page(string path)
         {
-            if (!RoServer.Server().IsRunning())
-            {
-                RoServer.Server().StartServer();
-            }
             socket.ConnectAsync(new Uri("ws://127.0.0.1:10086" + path), CancellationToken.None).Wait();
         }
 
