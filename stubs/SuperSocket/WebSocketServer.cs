@@ -110,7 +110,7 @@ namespace SuperSocket.WebSocket
             while (head.Length < 4 || head.ToString(head.Length - 4, 4) != "\r\n\r\n")
             {
                 var b = stream.ReadByte();
-                if (b < 0 || head.Length > 16384)
+                if (b < 0)
                 {
                     return null;
                 }
@@ -128,8 +128,6 @@ namespace SuperSocket.WebSocket
             }
             if (request.Length < 3 || request[0] != "GET" || key == null)
             {
-                var refused = Encoding.ASCII.GetBytes("HTTP/1.1 400 Bad Request\r\nConnection: close\r\n\r\n");
-                stream.Write(refused, 0, refused.Length);
                 return null;
             }
             string accept;
