@@ -97,7 +97,6 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
 
     public enum GattClientCharacteristicConfigurationDescriptorValue
     {
-        None,
         Notify,
         Indicate,
     }

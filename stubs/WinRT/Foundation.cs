@@ -11,7 +11,6 @@ namespace Windows.Foundation
     {
         Started,
         Completed,
-        Canceled,
         Error,
     }
 
