@@ -63,7 +63,7 @@ namespace SuperSocket.WebSocket
                     }
                     catch (Exception)
                     {
-                        closeReason = CloseReason.SocketError;
+                        // A broken connection ends Receive, which reports it.
                     }
                 }
             }
