@@ -103,14 +103,21 @@ namespace WindowsServiceBLE.Tests
         public void ConnectionPushesConnectedAndDisconnected()
         {
             using (var radio = TwoPens())
-            using (var page = ConnectedPage())
             {
-                page.Send(Disconnect);
-                AssertAnswered(page.Take(2), "disconnect", "disconnected");
-                page.Send(Connect(PenA));
-                AssertAnswered(page.Take(2), "connect", "connected");
-                Directory.Delete(Path.Combine(radio.Root, "C88B36CE51C2"), true);
-                Assert.Equal("disconnected", (string)page.Next()["ConnStatus"]);
+                using (var page = ConnectedPage())
+                {
+                    page.Send(Disconnect);
+                    AssertAnswered(page.Take(2), "disconnect", "disconnected");
+                    page.Send(Connect(PenA));
+                    AssertAnswered(page.Take(2), "connect", "connected");
+                    Directory.Delete(Path.Combine(radio.Root, "C88B36CE51C2"), true);
+                    Assert.Equal("disconnected", (string)page.Next()["ConnStatus"]);
+                    DeviceManager.Manager().Connect(new DeviceInfo { Address = PenB });
+                    DeviceManager.Manager().Connect(new DeviceInfo { Address = PenB });
+                    Assert.Equal(new[] { "connected", "disconnected", "connected" }, page.Take(3).Select(m => (string)m["ConnStatus"]));
+                }
+                // The closed page's dispatcher leaves the manager's status events.
+                RadioFolder.WaitFor(() => DeviceManager.Manager().StatusChanged == null);
             }
         }
 
@@ -163,6 +170,10 @@ namespace WindowsServiceBLE.Tests
                 }
                 var pushes = page.Take(4).Select(m => m["ServiceType"] + " " + string.Join(",", m["RespData"] ?? m["Data"] ?? m["WritingData"]));
                 Assert.Equal(new[] { "cmdResp 2,127", "notify 3", "offlineWriging 6", "writing 4,5" }, pushes.OrderBy(p => p, StringComparer.Ordinal));
+                var transport = DeviceManager.Manager().GetTransport(RoProfile.CharacteristicNotifyGuid);
+                var relays = transport.DataChanged;
+                new HandleNotify().Destory();
+                Assert.Equal(relays, transport.DataChanged);
             }
         }
 

@@ -15,7 +15,6 @@ namespace WindowsServiceBLE.Tests
                 var pen = radio.AddPen("C8FD19A0B1C2", "pen");
                 var events = new BlockingCollection<string>();
                 var scanner = new Scanner();
-                scanner.Filtered = device => true;
                 scanner.ScanHandlerFounded += (s, device) => events.Add("found " + device.Name);
                 scanner.ScanHandlerUpdated += (s, device) => events.Add("updated " + device.Name);
                 scanner.ScanHandlerRemoved += (s, device) => events.Add("removed " + device.Name);

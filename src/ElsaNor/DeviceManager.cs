@@ -49,6 +49,9 @@ namespace ElsaNor
                 }
                 lock (sync)
                 {
+                    // A link made by a connect that finished in the meantime is dropped first, so
+                    // Connected and DisConnected always take turns.
+                    Disconnect();
                     device = bleDevice;
                     deviceInfo = info;
                     foreach (var service in bleDevice.GattServices)
@@ -58,10 +61,10 @@ namespace ElsaNor
                             transports[characteristic.Uuid] = new Transport(characteristic);
                         }
                     }
+                    bleDevice.ConnectionStatusChanged += connectionStatusChanged;
+                    logger.InfoFormat("Device({0}) connected.", info.Address);
+                    statusChanged(info, ConnStatus.Connected);
                 }
-                bleDevice.ConnectionStatusChanged += connectionStatusChanged;
-                logger.InfoFormat("Device({0}) connected.", info.Address);
-                statusChanged(info, ConnStatus.Connected);
             };
         }
 
@@ -83,11 +86,11 @@ namespace ElsaNor
                 device = null;
                 deviceInfo = null;
                 transports.Clear();
+                bleDevice.ConnectionStatusChanged -= connectionStatusChanged;
+                logger.InfoFormat("Device({0}) disconnected.", info.Address);
+                statusChanged(info, ConnStatus.DisConnected);
             }
-            bleDevice.ConnectionStatusChanged -= connectionStatusChanged;
             bleDevice.Dispose();
-            logger.InfoFormat("Device({0}) disconnected.", info.Address);
-            statusChanged(info, ConnStatus.DisConnected);
         }
 
         public bool IsConnected()

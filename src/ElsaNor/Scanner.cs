@@ -109,9 +109,9 @@ namespace ElsaNor
         public void PeripheralAdded(DeviceWatcher watcher, DeviceInformation deviceInfo)
         {
             var filterResult = Filtered?.Invoke(deviceInfo);
-            // Filtered is read as a nullable result, and only a true value caches and reports the
-            // device.
-            if (filterResult.Value)
+            // Filtered is read as a nullable result: with no Filtered set every device passes,
+            // otherwise only a true value caches and reports the device.
+            if (filterResult ?? true)
             {
                 // Dictionary.Add throws if the same id is already cached.
                 this.cachedDevices.Add(deviceInfo.Id, deviceInfo);

@@ -63,18 +63,19 @@ namespace Windows.Devices.Bluetooth
                 {
                     return;
                 }
-                if (!Directory.Exists(folder))
+                if (Directory.Exists(folder))
                 {
-                    Dispose();
-                    ConnectionStatus = BluetoothConnectionStatus.Disconnected;
-                    ConnectionStatusChanged?.Invoke(this, null);
+                    foreach (var characteristic in characteristics)
+                    {
+                        characteristic.RaiseNotified();
+                    }
                     return;
                 }
-                foreach (var characteristic in characteristics)
-                {
-                    characteristic.RaiseNotified();
-                }
+                Dispose();
+                ConnectionStatus = BluetoothConnectionStatus.Disconnected;
             }
+            // Raised outside the lock, as a handler may dispose of the device on another thread.
+            ConnectionStatusChanged?.Invoke(this, null);
         }
 
         public void Dispose()

@@ -38,8 +38,8 @@ namespace Dratatra.websock
             logger.DebugFormat("Handler for characteristic({0}) is ready.", transport?.CharacteristicUuid());
         }
         /// <summary>
-        /// Unhooks every OnSend subscriber and drops the transport. The manager's DataChanged event
-        /// still points at dataValueChanged, so the isDestoryed flag is what silences it.
+        /// Unhooks every OnSend subscriber, leaves the transport's DataChanged event and drops the
+        /// transport.
         /// </summary>
         public void Destory()
         {
@@ -51,6 +51,10 @@ namespace Dratatra.websock
                     Send -= (OnSend)h;
                 }
             }
+            if (transport != null)
+            {
+                transport.DataChanged -= dataValueChanged;
+            }
             transport = null;
             isDestoryed = true;
             logger.DebugFormat("Handler for characteristic({0}) destoryed.", uuid);
@@ -58,8 +62,8 @@ namespace Dratatra.websock
         public abstract void OnMessage(string data);
         public void dataValueChanged(Transport transport,byte[] data)
         {
-            // Notifications can still arrive after Destory because the DataChanged subscription is
-            // never removed. They are dropped here so nothing is pushed on a closed socket.
+            // A notification already being raised when Destory runs can still arrive. It is
+            // dropped here so nothing is pushed on a closed socket.
             if (isDestoryed)
             {
                 logger.Debug("This Handler is destoryed");

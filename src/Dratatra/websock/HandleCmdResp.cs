@@ -20,7 +20,7 @@ namespace Dratatra.websock
         }
         public override void OnMessage(string data)
         {
-            throw new NotFiniteNumberException("[HandleCmdResp] Command Response Characteristic do not suppport reqeust");
+            throw new NotSupportedException("[HandleCmdResp] Command Response Characteristic do not suppport reqeust");
         }
 
         private CmdVO getCmdVO(List<byte> data)
