@@ -29,7 +29,6 @@ namespace ElsaNor
 
         private BLEScanner()
         {
-            scanner.Filtered = delegate { return true; };
             scanner.ScanHandlerFounded += scanFounded;
             scanner.ScanHandlerStarted += delegate { statusChanged(ScannerStatus.Started); };
             scanner.ScanHandlerStoped += delegate { statusChanged(ScannerStatus.Stoped); };
