@@ -38,8 +38,8 @@ namespace ElsaNor
         /// Raised from the watcher's Stopped event, which arrives after StopScan has already
         /// cleared the watcher and cache.
         /// </summary>
-        public DeviceScanStarted ScanHandlerStoped;
-        public DeviceScanStoped ScanHandlerStarted;
+        public DeviceScanStoped ScanHandlerStoped;
+        public DeviceScanStarted ScanHandlerStarted;
 
         public DeviceFilter Filtered;
 
@@ -129,14 +129,14 @@ namespace ElsaNor
             {
                 // The cached object is updated in place, so handlers receive the same instance
                 // that was first reported.
-                var cachedBTV = this.cachedDevices[updatedDeviceInfo.Id];
+                var cachedDevice = this.cachedDevices[updatedDeviceInfo.Id];
                 // Update the cached device info with any properties from the updated device info
-                cachedBTV.Update(updatedDeviceInfo);
+                cachedDevice.Update(updatedDeviceInfo);
 
                 // Notify the user the properties have been updated
                 if (ScanHandlerUpdated != null)
                 {
-                    ScanHandlerUpdated(this, cachedBTV);
+                    ScanHandlerUpdated(this, cachedDevice);
                 }
             }
         }
@@ -145,10 +145,10 @@ namespace ElsaNor
             if (this.cachedDevices.ContainsKey(updatedDeviceInfo.Id))
             {
                 // Get the cached device, update any properties from the update's new information
-                var cachedBTV = this.cachedDevices[updatedDeviceInfo.Id];
+                var cachedDevice = this.cachedDevices[updatedDeviceInfo.Id];
                 // The removal update is applied first, so ScanHandlerRemoved sees the device's
                 // final properties.
-                cachedBTV.Update(updatedDeviceInfo);
+                cachedDevice.Update(updatedDeviceInfo);
 
                 // The entry is removed before notifying, so a handler never finds the removed
                 // device still cached.
@@ -156,7 +156,7 @@ namespace ElsaNor
 
                 if (ScanHandlerRemoved != null)
                 {
-                    ScanHandlerRemoved(this, cachedBTV);
+                    ScanHandlerRemoved(this, cachedDevice);
                 }
             }
         }
