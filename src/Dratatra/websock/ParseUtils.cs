@@ -10,13 +10,11 @@ namespace Dratatra.websock
         /// </summary>
         public static T ParseJSON<T>(string jsonStr)
         {
-            T obj = Newtonsoft.Json.JsonConvert.DeserializeObject<T>(jsonStr);
-            return obj;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(jsonStr);
         }
         public static string ToJsonString<T>(T t)
         {
-            string jsonStr = Newtonsoft.Json.JsonConvert.SerializeObject(t);
-            return jsonStr;
+            return Newtonsoft.Json.JsonConvert.SerializeObject(t);
         }
     }
 }
