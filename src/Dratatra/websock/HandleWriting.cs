@@ -17,7 +17,7 @@ namespace Dratatra.websock
         }
         public override void OnMessage(string data)
         {
-            throw new NotFiniteNumberException("[HandleWriting] Writing Characteristic do not suppport reqeust");
+            throw new NotSupportedException("[HandleWriting] Writing Characteristic do not suppport reqeust");
         }
 
         private WritingVO getWritingVO(List<byte> data)
