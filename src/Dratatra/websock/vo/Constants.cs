@@ -83,7 +83,7 @@ namespace Dratatra.websock.vo
             public static readonly int ResultOK = 0;
             public static readonly int ResultFailed = -1;
             /// <summary>
-            /// Defined but not set by any code shown here.
+            /// Defined but not set by any code.
             /// </summary>
             public static readonly int ResultRefuseForDeviceNotConnnected = 1 ;
         }
